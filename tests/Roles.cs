@@ -20,10 +20,10 @@ namespace Tests
             "ImpersonationUsername=pdfuser", "ImpersonationLogonMode=automatic" };
         static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
 
-        static string Config(string[] settings, string extra = "")
+        static string Config(string[] settings)
         {
             return "<configuration><appSettings>" + string.Concat(settings.Select(s => s.Split('=')).Select(s =>
-                string.Format("<add key=\"{0}\" value=\"{1}\" />", s[0], s[1]))) + "</appSettings>" + extra + "</configuration>";
+                string.Format("<add key=\"{0}\" value=\"{1}\" />", s[0], s[1]))) + "</appSettings></configuration>";
         }
 
         static RoleHost.RoleHost LoadWorker(params string[] settings)
