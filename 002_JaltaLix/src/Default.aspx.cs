@@ -142,6 +142,8 @@ namespace JaltaLix
             }
             catch
             {
+                // a failed request is passed on to ASP.NET, which logs it and answers with an error
+                throw;
             }
 
         }
