@@ -30,7 +30,7 @@ namespace Tests
         {
             string config = Path.GetTempFileName();
             File.WriteAllText(config, Config(settings));
-            return RoleHost.RoleHost.Load(Path.Combine(Root, "001_ObviTra", "bin", "ObviTra.dll"), config);
+            return RoleHost.RoleHost.Load(Path.Combine(Root, "ObviTra", "bin", "ObviTra.dll"), config);
         }
 
         static string[] Endpoint(int port)
@@ -115,9 +115,9 @@ namespace Tests
         {
             string site = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string bin = Directory.CreateDirectory(Path.Combine(site, "bin")).FullName;
-            File.Copy(Path.Combine(Root, "002_JaltaLix", "Default.aspx"), Path.Combine(site, "Default.aspx"));
-            File.Copy(Path.Combine(Root, "002_JaltaLix", "bin", "JaltaLix.dll"), Path.Combine(bin, "JaltaLix.dll"));
-            File.Copy(Path.Combine(Root, "002_JaltaLix", "bin", "Stubs.dll"), Path.Combine(bin, "Stubs.dll"));
+            File.Copy(Path.Combine(Root, "JaltaLix", "Default.aspx"), Path.Combine(site, "Default.aspx"));
+            File.Copy(Path.Combine(Root, "JaltaLix", "bin", "JaltaLix.dll"), Path.Combine(bin, "JaltaLix.dll"));
+            File.Copy(Path.Combine(Root, "JaltaLix", "bin", "Stubs.dll"), Path.Combine(bin, "Stubs.dll"));
             File.Copy(typeof(PageRunner).Assembly.Location, Path.Combine(bin, "Tests.dll"));
             File.WriteAllText(Path.Combine(site, "Web.config"), Config(settings));
             return ((PageRunner)ApplicationHost.CreateApplicationHost(typeof(PageRunner), "/", site)).Get();
@@ -138,7 +138,7 @@ namespace Tests
         [Fact]
         public void RoleHostStartsTheWebRole()
         {
-            string role = Path.Combine(Root, "002_JaltaLix", "bin", "JaltaLix.dll");
+            string role = Path.Combine(Root, "JaltaLix", "bin", "JaltaLix.dll");
             RoleHost.RoleHost host = RoleHost.RoleHost.Load(role, role + ".config");
             Assert.True(host.Start(new string[0]));
             host.Stop();
