@@ -49,13 +49,13 @@ namespace JaltaLix
             // the last engines will be destroyed.
             // Default value is 1
             // You must manually restart ASP.NET worker process (w3wp.exe) after you change this property (you can perform IIS reset)
-            string maxConcurrentClients = Microsoft.Azure.CloudConfigurationManager.GetSetting("MaxConcurrentClients");
-            int maxConcurrentClientsValue;
+            string maxConcurrentClientsValue = Microsoft.Azure.CloudConfigurationManager.GetSetting("MaxConcurrentClients");
+            int maxConcurrentClients;
             // A missing or non-numeric value leaves MaxConcurrentClients unchanged; zero and
             // negative numbers still parse and are passed on as they are.
-            if (maxConcurrentClients != null && int.TryParse(maxConcurrentClients, out maxConcurrentClientsValue))
+            if (maxConcurrentClientsValue != null && int.TryParse(maxConcurrentClientsValue, out maxConcurrentClients))
             {
-                webServiceManager.MaxConcurrentClients = maxConcurrentClientsValue;
+                webServiceManager.MaxConcurrentClients = maxConcurrentClients;
             }
 
 
